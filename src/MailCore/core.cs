@@ -179,6 +179,9 @@ namespace MailCore {
             // example, "C:\img\logo.gif" gives "Content-ID: <logo.gif>".
             sbBuffer.Append(String.Format("Content-ID: <{0}{1}>\r\n", sFileName, sExtension));
 
+            // The blank line ends the part's header lines, so the Base64 body follows it.
+            sbBuffer.Append("\r\n");
+
             return sbBuffer.ToString();
         }
 
@@ -186,6 +189,69 @@ namespace MailCore {
         public void attach_file(string sBuffer, int nEncoding, ref System.Collections.ArrayList slDestination) {
             string sFinal = Core.WrapText(sBuffer, WrapPosition);
             slDestination.Add(sFinal);
+        }
+    }
+
+    // Line wrapping and body encoding shared by the part builders
+    internal class Core {
+        // WrapText - Cut text into lines of at most nWrapPos characters; 0 leaves it whole
+        public static string WrapText(string szText, uint nWrapPos) {
+            if (nWrapPos == 0)
+                return szText;
+
+            StringBuilder sbBuffer = new StringBuilder();
+            for (int nPos = 0; nPos < szText.Length; nPos += (int)nWrapPos) {
+                if (nPos > 0)
+                    sbBuffer.Append("\r\n");
+                sbBuffer.Append(szText, nPos, Math.Min((int)nWrapPos, szText.Length - nPos));
+            }
+            return sbBuffer.ToString();
+        }
+
+        // WrapText - The body in the form its Content-Transfer-Encoding names, its lines ended by CRLF
+        public static string WrapText(string szText, uint nWrapPos, EncodingTypes nEncoding) {
+            string[] szLines = szText.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+            for (int i = 0; i < szLines.Length; i++) {
+                if (nEncoding == EncodingTypes.QUOTED_PRINTABLE)
+                    szLines[i] = QuotedPrintableLine(szLines[i], nWrapPos);
+                else
+                    szLines[i] = WordWrapLine(szLines[i], nWrapPos);
+            }
+            return String.Join("\r\n", szLines);
+        }
+
+        // One line in quoted-printable form, broken with soft line breaks ("=" CRLF) that never
+        // split an =XX and leave no line, its '=' included, longer than nWrapPos
+        private static string QuotedPrintableLine(string szLine, uint nWrapPos) {
+            StringBuilder sbBuffer = new StringBuilder();
+            byte[] bytLine = Encoding.Latin1.GetBytes(szLine);
+            int nLineLength = 0;
+            for (int i = 0; i < bytLine.Length; i++) {
+                byte bytCur = bytLine[i];
+                string szToken = (bytCur == '\t' || (bytCur >= ' ' && bytCur <= '~' && bytCur != '='))
+                    ? ((char)bytCur).ToString() : String.Format("={0:X2}", bytCur);
+                // Any token but the last must leave room for the '=' of a soft break after it
+                int nNeeded = nLineLength + szToken.Length + (i < bytLine.Length - 1 ? 1 : 0);
+                if (nWrapPos > 0 && nLineLength > 0 && nNeeded > nWrapPos) {
+                    sbBuffer.Append("=\r\n");
+                    nLineLength = 0;
+                }
+                sbBuffer.Append(szToken);
+                nLineLength += szToken.Length;
+            }
+            return sbBuffer.ToString();
+        }
+
+        // One line broken with CRLF at its last space before nWrapPos, or at nWrapPos where it has none
+        private static string WordWrapLine(string szLine, uint nWrapPos) {
+            StringBuilder sbBuffer = new StringBuilder();
+            int nWrap = (int)nWrapPos;
+            while (nWrap > 0 && szLine.Length > nWrap) {
+                int nSpace = szLine.LastIndexOf(' ', nWrap);
+                sbBuffer.Append(szLine, 0, nSpace > 0 ? nSpace : nWrap).Append("\r\n");
+                szLine = szLine.Substring(nSpace > 0 ? nSpace + 1 : nWrap);
+            }
+            return sbBuffer.Append(szLine).ToString();
         }
     }
 }

@@ -104,18 +104,17 @@ namespace Utility {
 			
 			CryptoStream oStream = new CryptoStream(msOut, oTransform, CryptoStreamMode.Write);
 
-			oStream.Write(bytIn, 0, bytIn.Length);
-
 			try {
+				oStream.Write(bytIn, 0, bytIn.Length);
 			    oStream.FlushFinalBlock();
 			} catch (System.FormatException oEx) {
-				// An invalid Base64 string should stop the 
-				// Flush final block and throw a forat exception
+				// An invalid Base64 string stops the write
+				// or the final flush with a format exception
 				throw new Exception(oEx.Message);
 			}
 			
-			// Gets the Ascii encoded array.
-			byte[] bytOut = msOut.GetBuffer(); // also can use msOut.ToArray()
+			// Gets the Ascii encoded array, only the bytes written.
+			byte[] bytOut = msOut.ToArray();
 
 			// Returns the result string.
 			return Encoding.ASCII.GetString(bytOut, 0, bytOut.Length);
@@ -140,12 +139,12 @@ namespace Utility {
 			// Converts from Base64 to a Ascii array.
 			FromBase64Transform oTransform = new FromBase64Transform();
 			CryptoStream oStream = new CryptoStream(msOut, oTransform, CryptoStreamMode.Write);
-			oStream.Write(bytIn, 0, bytIn.Length);
 			try {
+				oStream.Write(bytIn, 0, bytIn.Length);
 				oStream.FlushFinalBlock();
 			} catch (System.FormatException oEx) {
-				// An invalid Base64 string should stop the 
-				// Flush final block and throw a format exception
+				// An invalid Base64 string stops the write
+				// or the final flush with a format exception
 				throw new Exception(oEx.Message);
 			}
 			

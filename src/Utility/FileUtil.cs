@@ -149,10 +149,10 @@ namespace Utility {
 
 			// Create a random fptr
 			do {
-				sFileName =
-					string.Format("{0}\\{1}{2}{3}.{4}", 
-								sDirectory, sPrefix, sTime, 
-								oRandomObject.Next().ToString(), sExtension);
+				sFileName = Path.Combine(sDirectory,
+					string.Format("{0}{1}{2}.{3}", 
+								sPrefix, sTime, 
+								oRandomObject.Next().ToString(), sExtension));
 			} while (File.Exists(sFileName) == true); // While we exist, keep creating
 
 			// Return the file name

@@ -21,8 +21,8 @@ namespace Utility {
 		internal static string GetWebPage(string sUrl, SmtpDotNet.CharsetTypes nCharset) {
 			string sHtml;
 			
-			// The page is read as ASCII
-			Encoding oEncoding = Encoding.ASCII;
+			// The page is read in the charset asked for
+			Encoding oEncoding = (nCharset == CharsetTypes.US_ASCII) ? Encoding.ASCII : Encoding.Latin1;
 			
 			// Create mutex as Networks are a shared resource and we dont want to have
 			// to use syncronizatoin blocks everywhere
@@ -206,11 +206,11 @@ namespace Utility {
 			if (bSaveToFiles) {
 				string sFilename = "page1.html";
 				int nCount = 1; 
-				sPagePathname = string.Format("{0}\\{1}", sDirectory, sFilename);
+				sPagePathname = Path.Combine(sDirectory, sFilename);
 				while (File.Exists(sPagePathname)) {
 					nCount ++;
 					sFilename = "page" + nCount.ToString() + ".html";
-					sPagePathname = string.Format("{0}\\{1}", sDirectory, sFilename);
+					sPagePathname = Path.Combine(sDirectory, sFilename);
 				}
 
 				// create & save new file
@@ -426,7 +426,7 @@ namespace Utility {
 									if (sAttribute.ToLower().IndexOf("http://") == -1) {
 										sNewImagePath = sValue;
 
-										if (!sAttribute.StartsWith(sDelimiter)) {
+										if (!sAttribute.StartsWith(sDelimiter) && !sNewImagePath.EndsWith(sDelimiter)) {
 											sNewImagePath += sDelimiter;
 										}
 
@@ -444,7 +444,7 @@ namespace Utility {
 								}
 
 								// Set the new pathname GLOBALLY
-								sPath = String.Format("{0}\\{1}", sDirectory, sImgLastPortion);
+								sPath = Path.Combine(sDirectory, sImgLastPortion);
 
 								// Check to make sure we havent replaced write this pathname before!!!
 								// (Why download it twice?)

@@ -210,6 +210,8 @@ namespace Utility {
 
 				// Create some Generator Log File
 				FileUtil.CreateFileStream(m_sLogFilename, bAppend, true, out m_oFileStream, out m_oStreamWriter);
+				// Log lines end in CRLF, as GetLogFileString expects, whatever the platform
+				m_oStreamWriter.NewLine = "\r\n";
 			}
 		}
 		#endregion [..Method: InitializeLogFile]
