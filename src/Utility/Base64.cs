@@ -153,24 +153,13 @@ namespace Utility {
 
 			// We now have the base64 string decoded and stored in bytOut 
 			// however, it is possible that some of the bits will be NULL 
-			// (for instance, a jpeg) so we must determine
-			// the true final length of the bytOut array.
+			// (for instance, a jpeg) so the true final length of the data
+			// is the number of bytes written, not found by looking for NULLs.
 
 			// Conver the base64 string to a byte array
 			byte[] bytBase64 = Convert.FromBase64String(Source);
 			
-			// Loop through the out byte array until we find two NULLs in a row
-			byte bytPrev = 1;
-			for (int nIndex = 0; nIndex < bytOut.Length; nIndex++) {
-				// We've found the end of the data
-				if (bytPrev == 0x0 && bytOut[nIndex] == 0x0) {
-					nLength = nIndex - 1;
-					break;
-				}
-				
-				// Set the previous character
-				bytPrev = bytOut[nIndex];
-			}
+			nLength = (int)msOut.Length;
 
 			// Returns the result string.
 			string sOut = Encoding.ASCII.GetString(bytOut, 0, bytOut.Length);

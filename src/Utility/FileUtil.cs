@@ -103,7 +103,11 @@ namespace Utility {
 			
 			CreateReadStream(sPathname, out oFileStream, out oStreamReader);
 
-			return oStreamReader.ReadToEnd();
+			string sBuffer = oStreamReader.ReadToEnd();
+
+			oStreamReader.Close();
+			oFileStream.Close();
+			return sBuffer;
 		}
 		#endregion [..Method: FileToString]
 		#region [..Method: GetTempFilename] -----------------------

@@ -28,17 +28,21 @@ namespace Utility {
 			// to use syncronizatoin blocks everywhere
 			Mutex oMutex = new Mutex(false, "Utility.HttpUtil.GetWebPage");
 			oMutex.WaitOne();
-			WebRequest wrMyReq = WebRequest.Create(sUrl);
-			wrMyReq.Timeout = 30000;
-			WebResponse wrMyRes = wrMyReq.GetResponse();
-			StreamReader srIn = new StreamReader(wrMyRes.GetResponseStream(), oEncoding);
+			try {
+				WebRequest wrMyReq = WebRequest.Create(sUrl);
+				wrMyReq.Timeout = 30000;
+				WebResponse wrMyRes = wrMyReq.GetResponse();
+				StreamReader srIn = new StreamReader(wrMyRes.GetResponseStream(), oEncoding);
 
-			using (srIn) {
-				sHtml = srIn.ReadToEnd();
-				srIn.Close();
+				using (srIn) {
+					sHtml = srIn.ReadToEnd();
+					srIn.Close();
+				}
+			} finally {
+				// Released and closed even when the request fails
+				oMutex.ReleaseMutex();
+				oMutex.Close();
 			}
-
-			oMutex.ReleaseMutex();
 			return sHtml;
 		}
 		#endregion [..Method: GetWebPage]
@@ -68,7 +72,15 @@ namespace Utility {
 			WebRequest wrMyReq = WebRequest.Create(sUrl);
 			// default is gif
 			wrMyReq.ContentType = "image/gif";
-			wrMyRes = wrMyReq.GetResponse();
+			try {
+				wrMyRes = wrMyReq.GetResponse();
+			} catch (Exception) {
+				// A failed request leaves no file behind
+				oBinaryWriter.Close();
+				oFileStream.Close();
+				File.Delete(sPathname);
+				return false;
+			}
 			stRead = wrMyRes.GetResponseStream();
 
 			// Create buffer object
@@ -234,7 +246,7 @@ namespace Utility {
 			int nLocation = 0;
 			StringCollection oProcessedImages = new StringCollection();
 			StringCollection oProcessedLinks = new StringCollection();
-			bool bHttp = (sUrl.IndexOf("http://") > -1);
+			bool bHttp = (sUrl.IndexOf("http://") > -1 || sUrl.IndexOf("https://") > -1);
 			string sLograndma, sLogranmaBase;
 
 			// Determine proper delimiter
@@ -254,7 +266,7 @@ namespace Utility {
 					sLograndma = sUrl.Substring(0, nDelimitorPosition);
 
 					// LogGrandmaBase is the actual root of the website
-					nDelimitorPosition = sUrl.IndexOf(sDelimiter, 7); // look for the first '/' after http://example.com
+					nDelimitorPosition = sUrl.IndexOf(sDelimiter, sUrl.IndexOf("://") + 3); // look for the first '/' after http://example.com
 					if (nDelimitorPosition > -1) {
 						sLogranmaBase = sUrl.Substring(0, nDelimitorPosition);
 					}
@@ -423,7 +435,7 @@ namespace Utility {
 								// If we are expecting a url we will combine with the url delimiter
 								if (bHttp) {
 									// try and differentiate between referencing with a / or with no delimitor at all (/a.gif, a.gif)
-									if (sAttribute.ToLower().IndexOf("http://") == -1) {
+									if (sAttribute.ToLower().IndexOf("http://") == -1 && sAttribute.ToLower().IndexOf("https://") == -1) {
 										sNewImagePath = sValue;
 
 										if (!sAttribute.StartsWith(sDelimiter) && !sNewImagePath.EndsWith(sDelimiter)) {
@@ -443,13 +455,17 @@ namespace Utility {
 									}
 								}
 
+								// Until the image is replaced, the attribute stands as it was
+								sValue = sAttribute;
+
 								// Set the new pathname GLOBALLY
 								sPath = Path.Combine(sDirectory, sImgLastPortion);
 
 								// Check to make sure we havent replaced write this pathname before!!!
 								// (Why download it twice?)
 								if (bSaveToFiles == true) {							
-									bool bSaved = true;
+									// An image fetched before is replaced again, one that failed is not
+									bool bSaved = (oProcessedImages.IndexOf(sNewImagePath) > -1);
 									if (oProcessedLinks.IndexOf(sNewImagePath) == -1) {
 									    bSaved = SaveWebImage(sNewImagePath, sPath);
 									}
@@ -483,7 +499,8 @@ namespace Utility {
 									}
 								} else { // bSaveToFiles == false, saveToStrings
 									string sImageBase64 = null;
-									bool bSaved = true;
+									// An image fetched before is replaced again, one that failed is not
+									bool bSaved = (oProcessedImages.IndexOf(sNewImagePath) > -1);
 									if (oProcessedLinks.IndexOf(sNewImagePath) == -1) {
 									    bSaved = SaveWebImage(sNewImagePath, out sImageBase64);
 									}

@@ -137,7 +137,7 @@ namespace Utility {
 		/// Returns a string of the log file
 		/// </summary>
 		public string GetLogFileString(bool htmlEncode) {
-			string sLogFileString = null;
+			string sLogFileString = "";
 
 			if (!InMemoryLog) {
 				try {
@@ -274,8 +274,8 @@ namespace Utility {
 		/// Formats a time span as a readable string
 		/// </summary>
 		public string FormatTimeSpan(TimeSpan oSpan) {
-			if (oSpan.Hours > 0) {
-				return String.Format("{0}hour {1}min {2}sec, {3}ms", oSpan.Hours,
+			if (oSpan.TotalHours >= 1) {
+				return String.Format("{0}hour {1}min {2}sec, {3}ms", (int)oSpan.TotalHours,
 									 oSpan.Minutes, oSpan.Seconds, oSpan.Milliseconds);
 			}
 

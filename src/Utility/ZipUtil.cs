@@ -26,7 +26,7 @@ namespace Utility {
 
 			ZipOutputStream ZipStream = new ZipOutputStream(ZipFile);
 
-			ZipEntry ZipEntry = new ZipEntry(FileToZip);
+			ZipEntry ZipEntry = new ZipEntry(Path.GetFileName(FileToZip));
 			ZipStream.PutNextEntry(ZipEntry);
 			ZipStream.SetLevel(CompressionLevel);
 
@@ -70,6 +70,7 @@ namespace Utility {
 			while (oEnumerator.MoveNext()) {
 				sKeyFileName = oEnumerator.Key.ToString();
 				if (File.Exists(sKeyFileName) == false) {
+					ZipStream.Close();
 					throw new FileNotFoundException("The specified file " + sKeyFileName + " could not be found.");
 				}
 

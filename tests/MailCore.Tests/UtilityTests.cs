@@ -19,6 +19,8 @@ namespace MailCore.Tests {
 			Assert.Equal("hello", Base64.FromBase64("aGVsbG8=", false));
 			byte[] bytOut = Base64.FromBase64("aGVsbG8=", out int nLength);
 			Assert.Equal("hello", Encoding.ASCII.GetString(bytOut, 0, nLength));
+			bytOut = Base64.FromBase64(Convert.ToBase64String(bytData), out nLength);
+			Assert.Equal(bytData, bytOut.Take(nLength));
 		}
 
 		[Fact]
@@ -39,6 +41,7 @@ namespace MailCore.Tests {
 			ZipUtil.ZipFiles(new HashtableEx { { sFirst, null }, { sSecond, null } }, Path.Combine(m_sDirectory, "two.zip"), 9, 64);
 
 			using (ZipArchive oZip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(m_sDirectory, "one.zip"))) {
+				Assert.Equal("a.txt", oZip.Entries.Single().FullName);
 				Assert.Equal(bytFirst, Unzip(oZip.Entries.Single()));
 			}
 			using (ZipArchive oZip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(m_sDirectory, "two.zip"))) {
@@ -84,6 +87,7 @@ namespace MailCore.Tests {
 			Util oUtil = new Util();
 			oUtil.InMemoryLog = true;
 			oUtil.InitalizeInMemoryLog();
+			Assert.Equal("", oUtil.GetLogFileString(true));
 			oUtil.WriteToLogFile("one");
 			oUtil.WriteToLogFile("two");
 			string sText = oUtil.GetLogFileString(false);
@@ -145,6 +149,7 @@ namespace MailCore.Tests {
 			string sPath = Path.Combine(m_sDirectory, "file.txt");
 			FileUtil.StringToFile(sPath, "first");
 			Assert.Equal("first", FileUtil.FileToString(sPath));
+			new FileStream(sPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 
 			FileUtil.CreateFileStream(sPath, true, true, out FileStream oFileStream, out StreamWriter oWriter);
 			oWriter.Write(" second");

@@ -2,8 +2,11 @@ using System;
 using System.Collections;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using SmtpDotNet;
 using Utility;
 using Xunit;
@@ -11,7 +14,7 @@ using Xunit;
 namespace MailCore.Tests {
 	public class WebTests : IDisposable {
 		private const string PAGE = "<html><body>Café <a href=\"about.html\">About</a> <a href='/top.html'>Top</a>"
-			+ "<form action=\"send.cgi\"></form><img src=\"logo.gif\"> <img src=\"/img/photo.jpg\"> <img src=\"logo.gif\"></body></html>";
+			+ "<form action=\"send.cgi\"></form><img src=\"gone.gif\"> <img src=\"logo.gif\"> <img src=\"/img/photo.jpg\"> <img src=\"logo.gif\"> <img src=\"gone.gif\"></body></html>";
 		private static readonly byte[] GIF = { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 0, 0, 0, 1, 2 };
 		private static readonly byte[] JPG = { 0xFF, 0xD8, 0xFF, 0, 0, 0x10 };
 
@@ -34,6 +37,8 @@ namespace MailCore.Tests {
 		[Fact]
 		public void GetWebPageReadsThePageInTheCharsetAskedFor() {
 			Assert.Equal(PAGE, HttpUtil.GetWebPage(m_sPageUrl, CharsetTypes.ISO_8859_1));
+			Assert.Throws<WebException>(() => HttpUtil.GetWebPage(m_oServer.Url + "missing.html", CharsetTypes.ISO_8859_1));
+			Assert.True(Task.Run(() => HttpUtil.GetWebPage(m_sPageUrl, CharsetTypes.ISO_8859_1)).Wait(10000));
 		}
 
 		[Fact]
@@ -59,12 +64,16 @@ namespace MailCore.Tests {
 
 			string sRoot = m_oServer.Url.TrimEnd('/');
 			Assert.Equal("<html><body>Café <a href=\"" + sRoot + "/site/about.html\">About</a> <a href='" + sRoot + "/top.html'>Top</a>"
-				+ "<form action=\"" + sRoot + "/site/send.cgi\"></form><img src=\"cid:logo.gif\"> <img src=\"cid:photo.jpg\"> <img src=\"cid:logo.gif\"></body></html>", sHtml);
+				+ "<form action=\"" + sRoot + "/site/send.cgi\"></form><img src=\"gone.gif\"> <img src=\"cid:logo.gif\"> <img src=\"cid:photo.jpg\"> <img src=\"cid:logo.gif\"> <img src=\"gone.gif\"></body></html>", sHtml);
 			Assert.Equal(2, oImages.Count);
 			Assert.Equal(Convert.ToBase64String(GIF), oImages[Path.Combine(m_sDirectory, "logo.gif")]);
 			Assert.Equal(Convert.ToBase64String(JPG), oImages[Path.Combine(m_sDirectory, "photo.jpg")]);
 			Assert.Equal(1, m_oServer.Requests["/site/logo.gif"]);
 			Assert.Null(sPagePathname);
+
+			sHtml = "<a href=\"about.html\"> <a href=\"/top.html\">";
+			HttpUtil.FixHtml("href=", "https://mail.example/site/index.html", m_sDirectory, false, false, false, ref sHtml, ref oImages);
+			Assert.Equal("<a href=\"https://mail.example/site/about.html\"> <a href=\"https://mail.example/top.html\">", sHtml);
 		}
 
 		[Fact]
@@ -76,6 +85,7 @@ namespace MailCore.Tests {
 			Assert.Contains("<img src=\"file://" + sLogo + "\">", sHtml);
 			Assert.True(oImages.ContainsKey(sLogo));
 			Assert.Null(oImages[sLogo]);
+			Assert.Equal(new[] { sLogo, Path.Combine(m_sDirectory, "photo.jpg") }, oImages.Keys.Cast<string>().Order());
 			Assert.Equal(GIF, File.ReadAllBytes(sLogo));
 			Assert.Equal(Path.Combine(m_sDirectory, "page1.html"), sPagePathname);
 			Assert.Equal(sHtml, File.ReadAllText(sPagePathname));
