@@ -1,6 +1,6 @@
 using System.IO;
 using System.Collections;
-using ExclamationSoft.ZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace Utility {
 	/// <summary>
