@@ -90,7 +90,7 @@ namespace Utility {
 			// Copy the image to the binary stream
 			
 			do {
-				nBytesRead = stRead.Read(buffer, 0, 1024);
+				nBytesRead = stRead.Read(buffer, 0, buffer.Length);
 				oBinaryWriter.Write(buffer, 0, nBytesRead);
 			} while (nBytesRead > 0);
 
@@ -139,12 +139,11 @@ namespace Utility {
 			// Retrieve the web response
 			try {
 				wrMyRes = wrMyReq.GetResponse();
-			} catch (Exception eInvalidHTTPResponse) {
-				string eMessage = eInvalidHTTPResponse.Message;
+			} catch (Exception) {
 				return false;
 			}
 
-			Stream sStream = wrMyRes.GetResponseStream();
+			Stream stRead = wrMyRes.GetResponseStream();
 
 			// Get content length
 			long nLength = wrMyRes.ContentLength;
@@ -156,18 +155,18 @@ namespace Utility {
 			if (nLength > -1) {
 				// Array to read binary into
 				nTotalBytesRead = 0;
-				bytBuffer = new byte[(int)nLength];
-				if (nBytesToRead > (int)nLength) {
+				bytBuffer = new byte[nLength];
+				if (nBytesToRead > nLength) {
 					nBytesToRead = (int)nLength;
 				}
 
 				// Stay in here unti we have read all
 				do {
-					nBytesRead = sStream.Read(bytBuffer, nTotalBytesRead, nBytesToRead);
+					nBytesRead = stRead.Read(bytBuffer, nTotalBytesRead, nBytesToRead);
 					nTotalBytesRead += nBytesRead;
 
 					// Setup for next read
-					if (nTotalBytesRead + nBytesToRead > (int)nLength) {
+					if (nTotalBytesRead + nBytesToRead > nLength) {
 						nBytesToRead = (int)nLength - nTotalBytesRead;
 					}
 				} while (nBytesRead > 0);
@@ -176,10 +175,10 @@ namespace Utility {
 				sBuffer = Utility.Base64.ToBase64(bytBuffer, (int)nLength);
 
 				// Close our stream
-				sStream.Close();
+				stRead.Close();
 			} else {
 				// Close our stream - we got empty response!
-				sStream.Close();
+				stRead.Close();
 
 				// Return FALSE - FAILURE!
 				return false;
@@ -247,7 +246,7 @@ namespace Utility {
 			StringCollection oProcessedImages = new StringCollection();
 			StringCollection oProcessedLinks = new StringCollection();
 			bool bHttp = (sUrl.IndexOf("http://") > -1 || sUrl.IndexOf("https://") > -1);
-			string sLograndma, sLogranmaBase;
+			string sBaseUrl, sRootUrl;
 
 			// Determine proper delimiter
 			string sDelimiter;
@@ -261,14 +260,14 @@ namespace Utility {
 			int nDelimitorPosition = sUrl.LastIndexOf(sDelimiter);
 			if (bHttp) {
 				if (nDelimitorPosition < 8) { // minimum would be http://a.com
-					sLograndma = sLogranmaBase = sUrl;
+					sBaseUrl = sRootUrl = sUrl;
 				} else {
-					sLograndma = sUrl.Substring(0, nDelimitorPosition);
+					sBaseUrl = sUrl.Substring(0, nDelimitorPosition);
 
-					// LogGrandmaBase is the actual root of the website
+					// sRootUrl is the actual root of the website
 					nDelimitorPosition = sUrl.IndexOf(sDelimiter, sUrl.IndexOf("://") + 3); // look for the first '/' after http://example.com
 					if (nDelimitorPosition > -1) {
-						sLogranmaBase = sUrl.Substring(0, nDelimitorPosition);
+						sRootUrl = sUrl.Substring(0, nDelimitorPosition);
 					}
 					else {
 						throw new Exception("Unable to determine base url");
@@ -278,25 +277,25 @@ namespace Utility {
 				if (nDelimitorPosition < 1) {
 					throw new Exception("Need to provide fully qualified pathname");
 				}
-				sLograndma = sUrl.Substring(0, nDelimitorPosition);
+				sBaseUrl = sUrl.Substring(0, nDelimitorPosition);
 
 				// The root is everything before the first delimiter
 				nDelimitorPosition = sUrl.IndexOf(sDelimiter);
 				if (nDelimitorPosition > -1) {
-					sLogranmaBase = sUrl.Substring(0, nDelimitorPosition);
+					sRootUrl = sUrl.Substring(0, nDelimitorPosition);
 				}
 				else {
 					throw new Exception("Unable to determine base url");
 				}
 			}
 
-			// ensure metamaturity!!!
-			if (sLograndma.EndsWith(sDelimiter) == false) {
-				sLograndma = sLograndma + sDelimiter;
+			// Both end in the delimiter
+			if (sBaseUrl.EndsWith(sDelimiter) == false) {
+				sBaseUrl = sBaseUrl + sDelimiter;
 			}
 
-			if (sLogranmaBase.EndsWith(sDelimiter) == false) {
-				sLogranmaBase = sLogranmaBase + sDelimiter;
+			if (sRootUrl.EndsWith(sDelimiter) == false) {
+				sRootUrl = sRootUrl + sDelimiter;
 			}
 	
 			// Start loop:  We only want to replace occurrences after our current location
@@ -322,10 +321,10 @@ namespace Utility {
 				if (nLocation == -1) return;
 			
 			    // bTest to see if the src is in a tag (the end > token is after it)				
-				int nCurlyBracket = sHtmlLower.IndexOf(">", nLocation);
+				int nTagEnd = sHtmlLower.IndexOf(">", nLocation);
 				int nEquals	 = sHtmlLower.IndexOf("=", nLocation);
 
-				if (nEquals < nCurlyBracket && nEquals > -1) {
+				if (nEquals < nTagEnd && nEquals > -1) {
 
 					// Get the culprit....
 					string sPath = "";
@@ -333,10 +332,10 @@ namespace Utility {
 					// Find the opening quote after the tag
 					int nQuotationCheck = 0;
 					nQuotationCheck = sHtmlLower.IndexOf('"', nLocation);
-					if (nQuotationCheck == -1 || nQuotationCheck > nCurlyBracket) {
+					if (nQuotationCheck == -1 || nQuotationCheck > nTagEnd) {
 						// Must be a single quote
 						nQuotationCheck = sHtmlLower.IndexOf('\'', nLocation);
-						if (nQuotationCheck == -1 || nQuotationCheck > nCurlyBracket) {
+						if (nQuotationCheck == -1 || nQuotationCheck > nTagEnd) {
 							// choke.... must be unquoted string
 							nQuotationCheck = nLocation + sTag.Length;
 						} else {
@@ -357,24 +356,21 @@ namespace Utility {
 					nCloseQuote2 = sHtmlLower.IndexOf('\'', nQuotationCheck + 1); //'"'
 					nSpace		 = sHtmlLower.IndexOf(' ',  nQuotationCheck + 1); // ' '
 
-					// Map boundaries to another 2 arrays.  to get minimum!
+					// A boundary not found falls back to the end of the tag
 					if (nCloseQuote == -1) {
-						nCloseQuote = nCurlyBracket;
+						nCloseQuote = nTagEnd;
 					}
 					
 					if (nCloseQuote2 == -1) {
-						nCloseQuote2 = nCurlyBracket;
+						nCloseQuote2 = nTagEnd;
 					}
 
 					if (nSpace == -1) {
-						nSpace = nCurlyBracket;
+						nSpace = nTagEnd;
 					}
 					
 					// Find minimum occurance of boundaries
-					int nArrayMin;
-					nArrayMin = Math.Min(nCloseQuote, nCloseQuote2);
-					nArrayMin = Math.Min(nArrayMin,   nSpace		 );
-					nFinal    = nArrayMin;
+					nFinal = Math.Min(Math.Min(nCloseQuote, nCloseQuote2), nSpace);
 
 					// Create final 
 					sAttribute	= sHtml.Substring(nQuotationCheck, nFinal - nQuotationCheck);
@@ -385,7 +381,7 @@ namespace Utility {
 					
 					// Ignore if empty
 					if (sAttribute.Length == 0 || sAttribute == null) {
-						nLocation = nCurlyBracket;
+						nLocation = nTagEnd;
 						continue;
 					}
 	
@@ -407,13 +403,13 @@ namespace Utility {
 				
 						// Replace string...
 						if (sAttribute.IndexOf(sDelimiter) == 0)  {
-							sValue = sLogranmaBase;
+							sValue = sRootUrl;
 							if (sValue.EndsWith(sDelimiter)) {
 								sValue = sValue.Substring(0, sValue.Length-1);
 							}
 						} else {
 							// Replace the data
-							sValue = sLograndma;
+							sValue = sBaseUrl;
 						}
 
 						bool bImageReplaced = false;
@@ -549,14 +545,14 @@ namespace Utility {
 						}
 
 						// Fix image locations!!!
-						nCurlyBracket = nCurlyBracket + sValue.Length - sAttribute.Length;
+						nTagEnd = nTagEnd + sValue.Length - sAttribute.Length;
 					}
 
 					// lc htmlless
 					sHtmlLower = sHtml.ToLower();
 				}
 
-				nLocation = nCurlyBracket;
+				nLocation = nTagEnd;
 			} // while
 		}
 		#endregion [..Method: FixHtml]
