@@ -8,15 +8,14 @@ namespace MailCore
 	{
 		public MIMETextBased(SmtpDotNet.ContentTypes nContentType, string sContentTypeString) : base(nContentType)
 		{
-			this.ContentTypeString = sContentTypeString;
+			ContentTypeString = sContentTypeString;
 		}
 
 		public override bool AppendPart(string szContent, string szParameters, SmtpDotNet.EncodingTypes nEncoding, bool bPath, ref ArrayList slDestination, uint nWrapPos)
 		{
-			this.WrapPosition = nWrapPos;
-			string szWrapped = null;
-			string szHeader = this.BuildSubHeader(szContent, szParameters, nEncoding, bPath);
-			szWrapped = Core.WrapText(szContent, this.WrapPosition, nEncoding);
+			WrapPosition = nWrapPos;
+			string szHeader = BuildSubHeader(szContent, szParameters, nEncoding, bPath);
+			string szWrapped = Core.WrapText(szContent, WrapPosition, nEncoding);
 			// Header and wrapped body go into one list entry.
 			slDestination.Add(szHeader + szWrapped);
 			return true;
@@ -24,9 +23,9 @@ namespace MailCore
 
 		public override string BuildSubHeader(string szContent, string szParameters, SmtpDotNet.EncodingTypes nEncoding, bool bPath)
 		{
-			StringBuilder szHeader = new StringBuilder();
+			StringBuilder sbHeader = new StringBuilder();
 			string szCharset = null;
-			switch (this.Charset)
+			switch (Charset)
 			{
 				case SmtpDotNet.CharsetTypes.US_ASCII:
 					szCharset = "us-ascii";
@@ -41,23 +40,23 @@ namespace MailCore
 
 			// szParameters is appended straight after the type string, so it must bring its own
 			// leading separator.
-			szHeader.AppendFormat("Content-Type: {0}{1};\r\n\tcharset=\"{2}\"\r\n", this.ContentTypeString, szParameters, szCharset);
+			sbHeader.AppendFormat("Content-Type: {0}{1};\r\n\tcharset=\"{2}\"\r\n", ContentTypeString, szParameters, szCharset);
 
-			szHeader.Append("Content-Transfer-Encoding: ");
+			sbHeader.Append("Content-Transfer-Encoding: ");
 			switch (nEncoding)
 			{
 				case SmtpDotNet.EncodingTypes.QUOTED_PRINTABLE:
-					szHeader.Append("quoted-printable");
+					sbHeader.Append("quoted-printable");
 					break;
 
 				case SmtpDotNet.EncodingTypes._7BIT:
-					szHeader.Append("7Bit");
+					sbHeader.Append("7Bit");
 					break;
 			}
 			// The empty line after the last header separates the headers from the body.
-			szHeader.Append("\r\n\r\n");
+			sbHeader.Append("\r\n\r\n");
 
-			return szHeader.ToString();
+			return sbHeader.ToString();
 		}
 	}
 }

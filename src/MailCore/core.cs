@@ -1,11 +1,6 @@
 using System;
 using System.IO;
-using System.Net.Security;
-using System.Net.Mail;
 using System.Text;
-using System.Security.Cryptography.X509Certificates;
-using System.Net.NetworkInformation;
-using System.Linq;
 
 using SmtpDotNet;
 
@@ -129,7 +124,7 @@ namespace MailCore {
             // it already closed.
             BinaryReader rFileIn = new BinaryReader(oFileStream, Encoding.ASCII);
             // The whole file is held in memory, sized from its length.
-            byte[] fileBuffer = new byte[(uint)oFileStream.Length];
+            byte[] fileBuffer = new byte[oFileStream.Length];
             rFileIn.Read(fileBuffer, 0, fileBuffer.Length);
             rFileIn.Close();
 
@@ -159,7 +154,7 @@ namespace MailCore {
             slDestination.Add(BuildSubHeader(sFilename, sBuffer, nEncoding, true));
             // The image part never reads the file. sBuffer is wrapped and added as the body just
             // as given, so it must already be Base64 to match the header.
-            attach_file(sBuffer, 2, ref slDestination);
+            attach_file(sBuffer, EncodingTypes.BASE64, ref slDestination);
 
             return true;
         }
@@ -186,7 +181,7 @@ namespace MailCore {
         }
 
         // Attach file buffer
-        public void attach_file(string sBuffer, int nEncoding, ref System.Collections.ArrayList slDestination) {
+        public void attach_file(string sBuffer, EncodingTypes nEncoding, ref System.Collections.ArrayList slDestination) {
             string sFinal = Core.WrapText(sBuffer, WrapPosition);
             slDestination.Add(sFinal);
         }
