@@ -39,8 +39,7 @@ namespace Utility {
 			// This is to loop through the result array and count how many valid data bytes we have
 			// Because the flushed final block fills the buffer, any extra bytes are null
 			foreach (byte bytResult in bytOut) {
-				char cCur = (char)bytResult;
-				if (cCur == 0) break;
+				if (bytResult == 0) break;
 				nResultLength++;
 			}
 			
@@ -70,8 +69,7 @@ namespace Utility {
 			// This is to loop through the result array and count how many valid data bytes we have
 			// Because the flushed final block fills the buffer, any extra bytes are null
 			foreach (byte bytResult in bytOut) {
-				char cCur = (char)bytResult;
-				if (cCur == 0) break;
+				if (bytResult == 0) break;
 				nResultLength++;
 			}
 			
@@ -161,10 +159,7 @@ namespace Utility {
 			
 			nLength = (int)msOut.Length;
 
-			// Returns the result string.
-			string sOut = Encoding.ASCII.GetString(bytOut, 0, bytOut.Length);
-			
-			// Return string
+			// Return the bytes
 			return bytOut;
 		}
 

@@ -1,7 +1,7 @@
 using System.Collections.Specialized;
 
 namespace Utility {
-	#region [..Class: ExceptionCollection] --------------------
+	#region [..Class: ErrorCollection] --------------------
 	/// <summary>
 	/// Stores realtime a list of exceptions which have occurered exceptionally
 	/// </summary>
@@ -36,5 +36,5 @@ namespace Utility {
 		#endregion [..Public Methods]
 
 	}
-	#endregion [..Class: ExceptionCollection]
+	#endregion [..Class: ErrorCollection]
 }

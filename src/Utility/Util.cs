@@ -56,7 +56,7 @@ namespace Utility {
 
 		#endregion [..Property: InMemoryLogInitialized]
 
-		#region [..Property: InMemoryLogString] --------------------
+		#region [..Property: InMemoryLog] --------------------
 		/// <summary>
 		/// Set this to true to log to in memory instead of disk
 		/// </summary>
@@ -69,7 +69,7 @@ namespace Utility {
 				m_bInMemoryLog = value;
 			}
 		}
-		#endregion [..Property: InMemoryLogString]
+		#endregion [..Property: InMemoryLog]
 
 		#region [..Property: LogExceptions] -------------------
 		/// <summary>
@@ -86,7 +86,7 @@ namespace Utility {
 		}
 		#endregion [..Property: LogExceptions]
 
-		#region [..Property: ExceptionCollection] --------------------
+		#region [..Property: ErrorCollectionStrings] --------------------
 		/// <summary>
 		/// Retrieves the ExceptionCollection
 		/// </summary>
@@ -99,7 +99,7 @@ namespace Utility {
 			}
 		}
 
-		#endregion [..Property: ExceptionCollection]
+		#endregion [..Property: ErrorCollectionStrings]
 
 		#region [..Property: LastError] -----------------------
 		/// <summary>
@@ -169,7 +169,7 @@ namespace Utility {
 		}
 		#endregion [..Method: GetLogFileString]
 
-		#region [..Method: InitalizedInMemoryLog] -----------
+		#region [..Method: InitalizeInMemoryLog] -----------
 		/// <summary>
 		/// Initializes the in memory string collection
 		/// </summary>
@@ -181,7 +181,7 @@ namespace Utility {
 				m_bInMemoryLogInitialized = true;
 			}
 		}
-		#endregion [..Method: InitalizedInMemoryLog]
+		#endregion [..Method: InitalizeInMemoryLog]
 		#region [..Method: InitializeLogFile] ---------------
 		/// <summary>
 		/// Initializes the transaction log file
@@ -224,14 +224,10 @@ namespace Utility {
 			if (m_sLogFilename != null &&  m_oStreamWriter != null || InMemoryLog) {
 				
 				// Create the Generator ID's log
-				DateTime oDate;
-				oDate = new DateTime();
-				oDate = DateTime.Now;
-				string sDate;
-				sDate = String.Format("[{2}/{1}/{3} {4:d2}:{5:d2}:{6:d2}:{7}]{0}", sBuffer, 
+				DateTime oDate = DateTime.Now;
+				sBuffer = String.Format("[{2}/{1}/{3} {4:d2}:{5:d2}:{6:d2}:{7}]{0}", sBuffer, 
 					oDate.Day.ToString(), oDate.Month.ToString(), oDate.Year.ToString(),
 					oDate.Hour.ToString("d2"), oDate.Minute.ToString("d2"), oDate.Second.ToString("d2"), oDate.Millisecond.ToString("d3"));
-				sBuffer = sDate;
 				
 				// In memory log storage or write to disk?
 				if (InMemoryLog) {
@@ -340,7 +336,6 @@ namespace Utility {
                 
 				    throw new Exception("CaptureError failed while trying to write error to log file");
 			    } catch (Exception oEx) {
-				    string sError2 = String.Format("CaptureError failed while trying to add error to collectionDetail: {0}", oEx.Message);
 				    throw oEx;
 			    }
 			}
@@ -382,7 +377,7 @@ namespace Utility {
 
 			p.Start();
 
-			string sOutput = p.StandardOutput.ReadToEnd();
+			p.StandardOutput.ReadToEnd();
 
 			p.Close();
 		}
